@@ -24,7 +24,7 @@ namespace bravaNix
                 string logPath = "";
                 if (LogFolder.Length > 0)
                 {
-                    logPath = String.Format("{0}\\fenriNor.log", LogFolder);
+                    logPath = Path.Combine(LogFolder, "fenriNor.log");
                 }
 
                 return logPath;
