@@ -71,9 +71,10 @@ namespace pridaRo.jalraVo
         public void BlobDeleteOldFilesByDays(string containerName, int days)
         {
             BlobContainerClient container = client.GetBlobContainerClient(containerName);
+            DateTimeOffset cutoff = DateTimeOffset.UtcNow.AddDays(-days);
             foreach (BlobItem blob in container.GetBlobs())
             {
-                if (blob.Properties.LastModified < DateTimeOffset.UtcNow.AddDays(-days))
+                if (blob.Properties.LastModified < cutoff)
                 {
                     container.DeleteBlob(blob.Name);
                     Log(String.Format("Deleted {0} from {1}", blob.Name, containerName));

@@ -31,12 +31,11 @@ namespace fenriNor.Tests
             return path;
         }
 
-        private BlobContainerClient Container(string name, params string[] files)
+        private void Container(string name, params string[] files)
         {
             BlobContainerClient container = service.GetBlobContainerClient(name);
             container.CreateIfNotExists();
             foreach (string file in files) container.UploadBlob(file, BinaryData.FromString("in blob"));
-            return container;
         }
 
         private List<string> BlobNames(string container) =>
