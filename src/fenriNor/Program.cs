@@ -59,6 +59,7 @@ namespace fenriNor
                 {
                     Log("Error: Invalid connection string");
                     Console.WriteLine();
+                    throw;
                 }
 
                 if (b != null)

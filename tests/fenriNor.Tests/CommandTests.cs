@@ -11,10 +11,12 @@ namespace fenriNor.Tests
         private readonly BlobServiceClient service = new BlobServiceClient("UseDevelopmentStorage=true");
         private readonly string folder = Directory.CreateTempSubdirectory().FullName;
 
-        private static (int ExitCode, string Output) Run(params string[] args)
+        private static (int ExitCode, string Output) Run(params string[] args) => RunFrom(ProgramFolder, args);
+
+        private static (int ExitCode, string Output) RunFrom(string programFolder, params string[] args)
         {
-            var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, WorkingDirectory = ProgramFolder };
-            start.ArgumentList.Add(Path.Combine(ProgramFolder, "fenriNor.dll"));
+            var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, WorkingDirectory = programFolder };
+            start.ArgumentList.Add(Path.Combine(programFolder, "fenriNor.dll"));
             foreach (string arg in args) start.ArgumentList.Add(arg);
             using Process process = Process.Start(start);
             string output = process.StandardOutput.ReadToEnd();
@@ -55,6 +57,17 @@ namespace fenriNor.Tests
         public void DaysThatAreNotANumberExitWithError()
         {
             var (exitCode, output) = Run("DeleteOldFilesFromBlobByDays", "somecontainer", "abc");
+            Assert.Equal(1, exitCode);
+            Assert.Contains("Error message:", output);
+        }
+
+        [Fact]
+        public void MalformedConnectionStringExitsWithError()
+        {
+            foreach (string file in Directory.GetFiles(ProgramFolder)) File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
+            string config = Path.Combine(folder, "fenriNor.dll.config");
+            File.WriteAllText(config, File.ReadAllText(config).Replace("UseDevelopmentStorage=true", "not a connection string"));
+            var (exitCode, output) = RunFrom(folder, "CopyFileFromLocalToBlob", config, NewContainer());
             Assert.Equal(1, exitCode);
             Assert.Contains("Error message:", output);
         }
