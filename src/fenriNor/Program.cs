@@ -100,7 +100,7 @@ namespace fenriNor
             }
             catch (Exception ex)
             {
-                nordaZa.Log(ex);
+                Logger.Log(ex);
                 Console.WriteLine("Error message: " + ex.Message);
                 Console.WriteLine("Error source: " + ex.Source);
                 Console.WriteLine("Error stack trace: " + ex.StackTrace);
@@ -112,7 +112,7 @@ namespace fenriNor
         static void Log(string message)
         {
             Console.WriteLine(message);
-            nordaZa.Log(message);
+            Logger.Log(message);
         }
     }
 }

@@ -85,7 +85,7 @@ namespace pridaRo.jalraVo
         private static void Log(string message)
         {
             Console.WriteLine(message);
-            nordaZa.Log(message);
+            Logger.Log(message);
         }
     }
 }

@@ -4,7 +4,7 @@ using System.IO;
 
 namespace bravaNix
 {
-    class nordaZa
+    class Logger
     {
         public static string LogFolder
         {
