@@ -50,10 +50,10 @@ namespace fenriNor
                 var settings = (System.Collections.Specialized.NameValueCollection)System.Configuration.ConfigurationManager.GetSection("secureAppSettings");
                 string ConnectionString = settings["AzureStorageConnectionString"];
 
-                pridaRo.jalraVo.nordeRa b = null;
+                pridaRo.jalraVo.BlobStorage b = null;
                 try
                 {
-                    b = new pridaRo.jalraVo.nordeRa(ConnectionString);
+                    b = new pridaRo.jalraVo.BlobStorage(ConnectionString);
                 }
                 catch
                 {

@@ -6,11 +6,11 @@ using bravaNix;
 
 namespace pridaRo.jalraVo
 {
-    class nordeRa
+    class BlobStorage
     {
         private BlobServiceClient client;
 
-        public nordeRa(string connectionString)
+        public BlobStorage(string connectionString)
         {
             client = new BlobServiceClient(connectionString);
         }
