@@ -11,9 +11,7 @@ namespace bravaNix
             get
             {
                 string executableLocation = Assembly.GetExecutingAssembly().Location;
-                string executableFolder = Path.GetDirectoryName(executableLocation);
-
-                return executableFolder;
+                return Path.GetDirectoryName(executableLocation);
             }
         }
 
